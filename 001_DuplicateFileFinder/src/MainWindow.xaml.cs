@@ -601,160 +601,160 @@ namespace DuplicateFileFinder
 
         public MatchTypeByteByte TakeMatchTypeByteByte()
         {
-            // Maps the Start/End/Middle boxes to one enum value. None checked means ExactMatch.
-            // All three checked, and any combination not listed, falls through to AllMatch.
+            // Maps the Same Name/Extension/Date boxes to one enum value. None checked means None.
+            // All three checked falls through to the member that joins all three.
             MatchTypeByteByte selectedtype;
             if (!m11.IsChecked.Value && !m12.IsChecked.Value && !m13.IsChecked.Value)
             {
-                selectedtype = MatchTypeByteByte.ExactMatch;
+                selectedtype = MatchTypeByteByte.None;
             }
             else if (m11.IsChecked.Value && !m12.IsChecked.Value && !m13.IsChecked.Value)
             {
-                selectedtype = MatchTypeByteByte.StartWith;
+                selectedtype = MatchTypeByteByte.SameFileNames;
             }
             else if (!m11.IsChecked.Value && m12.IsChecked.Value && !m13.IsChecked.Value)
             {
-                selectedtype = MatchTypeByteByte.EndWith;
+                selectedtype = MatchTypeByteByte.SameFileExtensions;
             }
             else if (!m11.IsChecked.Value && !m12.IsChecked.Value && m13.IsChecked.Value)
             {
-                selectedtype = MatchTypeByteByte.Middle;
+                selectedtype = MatchTypeByteByte.SameDateTime;
             }
             else if (!m11.IsChecked.Value && m12.IsChecked.Value && m13.IsChecked.Value)
             {
-                selectedtype = MatchTypeByteByte.StartWithandEndWith;
+                selectedtype = MatchTypeByteByte.SameFileExtensions_SameDateTime;
             }
             else if (m11.IsChecked.Value && !m12.IsChecked.Value && m13.IsChecked.Value)
             {
-                selectedtype = MatchTypeByteByte.MiddleWithEndWith;
+                selectedtype = MatchTypeByteByte.SameFileNames_SameDateTime;
             }
             else if (m11.IsChecked.Value && m12.IsChecked.Value && !m13.IsChecked.Value)
             {
-                selectedtype = MatchTypeByteByte.StartWithandMiddle;
+                selectedtype = MatchTypeByteByte.SameFileNames_SameFileExtensions;
             }
             else
             {
-                selectedtype = MatchTypeByteByte.AllMatch;
+                selectedtype = MatchTypeByteByte.SameFileNames_SameFileExtensions_SameDateTime;
             }
             return selectedtype;
         }
 
         /// <summary>
-        /// Exact Match alone gives the same result as nothing checked. Every combination not listed
-        /// explicitly ends in AllMatch.
+        /// Same Name alone gives the same result as nothing checked. Every combination not listed
+        /// explicitly ends in the member that joins all four criteria.
         /// </summary>
         public MatchTypeFileName TakeMatchTypeFileName()
         {
-            MatchTypeFileName selectedtype = MatchTypeFileName.ExactMatch;
+            MatchTypeFileName selectedtype = MatchTypeFileName.SameFileNames;
             if (!m21.IsChecked.Value && !m22.IsChecked.Value && !m23.IsChecked.Value && !m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.ExactMatch;
+                selectedtype = MatchTypeFileName.SameFileNames;
             }
             else if (m21.IsChecked.Value && !m22.IsChecked.Value && !m23.IsChecked.Value && !m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.ExactMatch;
+                selectedtype = MatchTypeFileName.SameFileNames;
             }
             else if (!m21.IsChecked.Value && m22.IsChecked.Value && !m23.IsChecked.Value && !m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.StartWithName;
+                selectedtype = MatchTypeFileName.SameFileExtensions;
             }
             else if (!m21.IsChecked.Value && !m22.IsChecked.Value && m23.IsChecked.Value && !m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.EndWithName;
+                selectedtype = MatchTypeFileName.SameDateTime;
             }
             else if (!m21.IsChecked.Value && !m22.IsChecked.Value && !m23.IsChecked.Value && m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.SimilarityofFileName;
+                selectedtype = MatchTypeFileName.SameFileSizes;
             }
             else if (m21.IsChecked.Value && !m22.IsChecked.Value && !m23.IsChecked.Value && m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.ExactMatchandSimilarityofFileName;
+                selectedtype = MatchTypeFileName.SameFileNames_SameFileSizes;
             }
             else if (m21.IsChecked.Value && m22.IsChecked.Value && !m23.IsChecked.Value && !m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.ExactMatchandStartWithName;
+                selectedtype = MatchTypeFileName.SameFileNames_SameFileExtensions;
             }
             else if (m21.IsChecked.Value && !m22.IsChecked.Value && m23.IsChecked.Value && !m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.ExactMatchandEndWithName;
+                selectedtype = MatchTypeFileName.SameFileNames_SameDateTime;
             }
             else if (m21.IsChecked.Value && m22.IsChecked.Value && m23.IsChecked.Value && !m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.ExactMatchandStartWithNameandEndWithName;
+                selectedtype = MatchTypeFileName.SameFileNames_SameFileExtensions_SameDateTime;
             }
             else if (m21.IsChecked.Value && m22.IsChecked.Value && m23.IsChecked.Value && m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.AllMatch;
+                selectedtype = MatchTypeFileName.SameFileNames_SameFileExtensions_SameDateTime_SameFileSizes;
             }
             else if (!m21.IsChecked.Value && m22.IsChecked.Value && m23.IsChecked.Value && !m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.StartWithNameandEndWithName;
+                selectedtype = MatchTypeFileName.SameFileExtensions_SameDateTime;
             }
             else if (!m21.IsChecked.Value && m22.IsChecked.Value && m23.IsChecked.Value && m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.StartWithNameandEndWithNameandSimilarityofFileName;
+                selectedtype = MatchTypeFileName.SameDateTime_SameFileExtensions_SameFileSizes;
             }
             else if (!m21.IsChecked.Value && !m22.IsChecked.Value && m23.IsChecked.Value && m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.EndWithNameandSimilarityofFileName;
+                selectedtype = MatchTypeFileName.SameDateTime_SameFileSizes;
             }
             else if (!m21.IsChecked.Value && m22.IsChecked.Value && !m23.IsChecked.Value && m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.StartWithNameandSimilarityofFileName;
+                selectedtype = MatchTypeFileName.SameFileExtensions_SameFileSizes;
             }
             else if (m21.IsChecked.Value && !m22.IsChecked.Value && m23.IsChecked.Value && m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.ExactMatchandEndWithNameandSimilarityofFileName;
+                selectedtype = MatchTypeFileName.SameFileNames_SameDateTime_SameFileSizes;
             }
             else if (m21.IsChecked.Value && m22.IsChecked.Value && !m23.IsChecked.Value && m24.IsChecked.Value)
             {
-                selectedtype = MatchTypeFileName.ExactMatchandStartWithNameandSimilarityofFileName;
+                selectedtype = MatchTypeFileName.SameFileNames_SameFileExtensions_SameFileSizes;
             }
             else
             {
-                selectedtype = MatchTypeFileName.AllMatch;
+                selectedtype = MatchTypeFileName.SameFileNames_SameFileExtensions_SameDateTime_SameFileSizes;
             }
             return selectedtype;
         }
 
         /// <summary>
-        /// Same mapping as the byte-by-byte boxes, applied to the hash engine's Start/End/Middle
-        /// choices.
+        /// Same mapping as the byte-by-byte boxes, applied to the hash engine's Same Name/Extension/
+        /// Date choices.
         /// </summary>
         public MatchTypeSha1Hash TakeMatchTypeSha1Hash()
         {
             MatchTypeSha1Hash selectedtype;
             if (!m31.IsChecked.Value && !m32.IsChecked.Value && !m33.IsChecked.Value)
             {
-                selectedtype = MatchTypeSha1Hash.ExactMatch;
+                selectedtype = MatchTypeSha1Hash.None;
             }
             else if (m31.IsChecked.Value && !m32.IsChecked.Value && !m33.IsChecked.Value)
             {
-                selectedtype = MatchTypeSha1Hash.StartWith;
+                selectedtype = MatchTypeSha1Hash.SameFileNames;
             }
             else if (!m31.IsChecked.Value && m32.IsChecked.Value && !m33.IsChecked.Value)
             {
-                selectedtype = MatchTypeSha1Hash.EndWith;
+                selectedtype = MatchTypeSha1Hash.SameFileExtensions;
             }
             else if (!m31.IsChecked.Value && !m32.IsChecked.Value && m33.IsChecked.Value)
             {
-                selectedtype = MatchTypeSha1Hash.Middle;
+                selectedtype = MatchTypeSha1Hash.SameDateTime;
             }
             else if (!m31.IsChecked.Value && m32.IsChecked.Value && m33.IsChecked.Value)
             {
-                selectedtype = MatchTypeSha1Hash.StartWithandEndWith;
+                selectedtype = MatchTypeSha1Hash.SameFileExtensions_SameDateTime;
             }
             else if (m31.IsChecked.Value && !m32.IsChecked.Value && m33.IsChecked.Value)
             {
-                selectedtype = MatchTypeSha1Hash.MiddleWithEndWith;
+                selectedtype = MatchTypeSha1Hash.SameFileNames_SameDateTime;
             }
             else if (m31.IsChecked.Value && m32.IsChecked.Value && !m33.IsChecked.Value)
             {
-                selectedtype = MatchTypeSha1Hash.StartWithandMiddle;
+                selectedtype = MatchTypeSha1Hash.SameFileNames_SameFileExtensions;
             }
             else
             {
-                selectedtype = MatchTypeSha1Hash.AllMatch;
+                selectedtype = MatchTypeSha1Hash.SameFileNames_SameFileExtensions_SameDateTime;
             }
             return selectedtype;
         }
@@ -798,26 +798,27 @@ namespace DuplicateFileFinder
         }
 
         /// <summary>
-        /// None checked means ExactMatch; both Start With and End With checked give AllMatch.
+        /// None checked means None; both Same Folder Name and Same Folder Size checked give
+        /// FolderName_FolderSize.
         /// </summary>
         public FolderMatchType TakeFolderMatchType()
         {
             FolderMatchType selectedtype;
             if (!m51.IsChecked.Value && !m52.IsChecked.Value)
             {
-                selectedtype = FolderMatchType.ExactMatch;
+                selectedtype = FolderMatchType.None;
             }
             else if (m51.IsChecked.Value && !m52.IsChecked.Value)
             {
-                selectedtype = FolderMatchType.StartWith;
+                selectedtype = FolderMatchType.FolderName;
             }
             else if (!m51.IsChecked.Value && m52.IsChecked.Value)
             {
-                selectedtype = FolderMatchType.EndWith;
+                selectedtype = FolderMatchType.FolderSize;
             }
             else
             {
-                selectedtype = FolderMatchType.AllMatch;
+                selectedtype = FolderMatchType.FolderName_FolderSize;
             }
             return selectedtype;
         }

@@ -297,8 +297,8 @@ namespace DuplicateFileFinderLib
                 }
             }
 
-            // Unmatched seeds come out as one-file groups.
-            return result.GroupBy(n=>n.Group,m=>m.BaseFile);
+            // Unmatched seeds are dropped, as every other engine drops groups of one.
+            return result.GroupBy(n=>n.Group,m=>m.BaseFile).Where(n => n.Count() > 1);
         }
         /// <summary>
         /// Returns similarity as a percentage from the Levenshtein edit distance: 100 -

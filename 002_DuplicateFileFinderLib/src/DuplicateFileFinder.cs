@@ -261,7 +261,7 @@ namespace DuplicateFileFinderLib
                     // ProtectedFolders is compared with the bare folder name, while ExclusionPaths
                     // must equal DirectoryInfo.FullName exactly as the framework formats it.
                     var dirs = dir.GetDirectories()
-                                .Where(n => (this.Filter.ProtectSytemFolder ? !this.Filter.ProtectedFolders.Contains(n.Name) : true)
+                                .Where(n => (!this.Filter.ProtectSytemFolder || !this.Filter.ProtectedFolders.Contains(n.Name))
                                     && !this.Filter.ExclusionPaths.Contains(n.FullName)
                                     && !n.Attributes.HasFlag(FileAttributes.System)
                                && (this.Filter.IncludeHiddenFilesAndFolders || !n.Attributes.HasFlag(FileAttributes.Hidden)))
@@ -292,7 +292,7 @@ namespace DuplicateFileFinderLib
                 DirectoryCount = temp.Count;
 
                 var dirs = dir.GetDirectories()
-                   .Where(n => (this.Filter.ProtectSytemFolder ? !this.Filter.ProtectedFolders.Contains(n.Name) : true)
+                   .Where(n => (!this.Filter.ProtectSytemFolder || !this.Filter.ProtectedFolders.Contains(n.Name))
                         && !this.Filter.ExclusionPaths.Contains(n.FullName)
                         && !n.Attributes.HasFlag(FileAttributes.System)
                         && (this.Filter.IncludeHiddenFilesAndFolders || !n.Attributes.HasFlag(FileAttributes.Hidden)))

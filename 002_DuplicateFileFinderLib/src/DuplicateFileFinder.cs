@@ -97,9 +97,10 @@ namespace DuplicateFileFinderLib
         /// </summary>
         void OnPropertyChanged(string property)
         {
-            if (propertyChangedHandler != null)
+            PropertyChangedEventHandler handler = propertyChangedHandler;
+            if (handler != null)
             {
-                propertyChangedHandler(
+                handler(
                 this, new PropertyChangedEventArgs(property));
             }
         }
@@ -196,22 +197,23 @@ namespace DuplicateFileFinderLib
 
                     }
                 }
+                this.State = "Process Completed.";
             }
         }
 
         private void FindFiles(IList<FileInfo> temp, DirectoryInfo dir, string[] extensions = null, string[] excludeextensions = null)
         {
             DirectoryCount++;
-            // Extensions are matched by exact, case-sensitive equality against FileInfo.Extension,
-            // which includes the leading dot. A mask entry must look like ".mp3": "mp3", "*.mp3"
-            // and ".MP3" do not match a file named x.mp3. Files with the System attribute are
-            // always left out.
+            // Extensions are matched by equality, ignoring case, against FileInfo.Extension,
+            // which includes the leading dot. A mask entry must look like ".mp3": "mp3" and
+            // "*.mp3" do not match a file named x.mp3, while ".MP3" does. Files with the System
+            // attribute are always left out.
             var files = dir.GetFiles()
                             .Where(n =>
-                                (extensions == null || extensions.Contains(n.Extension))
-                                && (excludeextensions == null || !excludeextensions.Contains(n.Extension))
+                                (extensions == null || extensions.Contains(n.Extension, StringComparer.OrdinalIgnoreCase))
+                                && (excludeextensions == null || !excludeextensions.Contains(n.Extension, StringComparer.OrdinalIgnoreCase))
                                 && !n.Attributes.HasFlag(FileAttributes.System)
-                                && (this.Filter.ProtectSystemFiles ? !this.Filter.ProtectedExtensions.Contains(n.Extension) : true)
+                                && (this.Filter.ProtectSystemFiles ? !this.Filter.ProtectedExtensions.Contains(n.Extension, StringComparer.OrdinalIgnoreCase) : true)
                                 && (this.Filter.IncludeHiddenFilesAndFolders ? true : !n.Attributes.HasFlag(FileAttributes.Hidden))
                                 &&
                                 (
@@ -252,10 +254,10 @@ namespace DuplicateFileFinderLib
             FileCount = temp.Count;
             if (this.Filter.IncludeSubFolders)
             {
-                // A failure while listing subfolders or inside any recursive call ends this loop,
-                // so later sibling folders at this level are skipped. Files already added to temp
-                // stay there. Only the GetFiles call above, outside the try, lets an exception
-                // reach the caller.
+                // A failure while listing subfolders ends the search at this level; a subfolder
+                // that fails is passed over, and its later siblings are still searched. Files
+                // already added to temp stay there. Only the GetFiles call above, outside the try,
+                // lets an exception reach the caller.
                 try
                 {
                     // ProtectedFolders is compared with the bare folder name, while ExclusionPaths
@@ -268,7 +270,14 @@ namespace DuplicateFileFinderLib
                                 .Select(n => n);
                     foreach (var item in dirs)
                     {
-                        FindFiles(temp, item, extensions, excludeextensions);
+                        try
+                        {
+                            FindFiles(temp, item, extensions, excludeextensions);
+                        }
+                        catch
+                        {
+
+                        }
                     }
                 }
                 catch
@@ -279,24 +288,24 @@ namespace DuplicateFileFinderLib
         }
 
         /// <summary>
-        /// Each folder is added before its children are listed, so roots and empty folders are
-        /// included too. This recursion does not consult IncludeSubFolders. The whole body is
-        /// inside the try, so a failure in any subtree also ends the loop over the remaining
-        /// siblings.
+        /// Each folder is added once its children are listed and before they are searched, so roots
+        /// and empty folders are included too, while a folder that cannot be listed is left out, as
+        /// its files could not be compared. This recursion does not consult IncludeSubFolders.
+        /// Each call catches its own failures, so the remaining siblings are still searched.
         /// </summary>
         private void FindDirectories(IList<DirectoryInfo> temp, DirectoryInfo dir)
         {
             try
             {
-                temp.Add(dir);
-                DirectoryCount = temp.Count;
-
                 var dirs = dir.GetDirectories()
                    .Where(n => (!this.Filter.ProtectSytemFolder || !this.Filter.ProtectedFolders.Contains(n.Name))
                         && !this.Filter.ExclusionPaths.Contains(n.FullName)
                         && !n.Attributes.HasFlag(FileAttributes.System)
                         && (this.Filter.IncludeHiddenFilesAndFolders || !n.Attributes.HasFlag(FileAttributes.Hidden)))
                    .Select(n => n).ToArray();
+
+                temp.Add(dir);
+                DirectoryCount = temp.Count;
 
 
                 for (int j = 0; j < dirs.Count(); j++)
@@ -546,48 +555,48 @@ namespace DuplicateFileFinderLib
                 case MatchTypeSha1Hash.SameFileNames:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name))
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n))
+                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name))
                       .Where(n => n.Count() > 1).Select(n => n);
                     break;
                 case MatchTypeSha1Hash.SameFileExtensions:
                     result = files.GroupBy(n => n.Length.ToString() + n.Extension)
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n))
+                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.Extension)
                       .Where(n => n.Count() > 1)
                       .Select(n => n);
                     break;
                 case MatchTypeSha1Hash.SameDateTime:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                      .Where(n => n.Count() > 1)
-                     .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n))
+                     .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                      .Where(n => n.Count() > 1)
                      .Select(n => n);
                     break;
                 case MatchTypeSha1Hash.SameFileNames_SameFileExtensions:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + n.Name)
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n))
+                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.Name)
                       .Where(n => n.Count() > 1)
                       .Select(n => n);
                     break;
                 case MatchTypeSha1Hash.SameFileNames_SameDateTime:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name) + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n))
+                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name) + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                       .Where(n => n.Count() > 1)
                       .Select(n => n);
                     break;
                 case MatchTypeSha1Hash.SameFileExtensions_SameDateTime:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + n.Extension + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n))
+                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.Extension + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                       .Where(n => n.Count() > 1)
                       .Select(n => n);
                     break;
                 case MatchTypeSha1Hash.SameFileNames_SameFileExtensions_SameDateTime:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + n.Name + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                      .Where(n => n.Count() > 1)
-                     .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n))
+                     .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.Name + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                      .Where(n => n.Count() > 1)
                      .Select(n => n);
                     break;
@@ -630,14 +639,14 @@ namespace DuplicateFileFinderLib
 
         public IEnumerable<ResultFolderModel> MatchFolders(FolderMatchType matchtype)
         {
-            IList<DirectoryInfo> GetDirectories = GetDirs();
+            // Folders without files of their own hold nothing to compare, so they are left out.
+            IList<DirectoryInfo> GetDirectories = GetDirs().Where(n => n.EnumerateFiles().Any()).ToList();
             this.State = "Processing Compare Started Between Files..";
             IEnumerable<IGrouping<string, DirectoryInfo>> result = null;
             switch (matchtype)
             {
                 case FolderMatchType.None:
                     // EnumerateFiles lists only the folder's own files, not those in subfolders.
-                    // Every folder with no direct files shares the first-stage key "0".
                     result = GetDirectories
                        .GroupBy(n => n.EnumerateFiles().Count().ToString())
                        .Where(n => n.Count() > 1)

@@ -41,12 +41,19 @@ namespace DuplicateFileFinderLib.Tests
             Write("a.bin", text);
             Write("b/a.bin", text);
             Write("c.bin", text.Substring(0, 60) + "b" + text.Substring(61));
+            Write("d.bin", text);
+            Write("e/d.bin", text);
             var finder = Finder("");
 
             var rows = finder.MatchContentSHA1Hash(MatchTypeSha1Hash.None).ToList();
 
-            Assert.Equal(new[] { "a.bin b/a.bin" }, Groups(rows));
-            Assert.Equal(1, finder.DuplicatefileCount);
+            Assert.Equal(new[] { "a.bin b/a.bin d.bin e/d.bin" }, Groups(rows));
+            Assert.Equal(3, finder.DuplicatefileCount);
+
+            // Same content under two names stays in two groups when the name must match too.
+            rows = finder.MatchContentSHA1Hash(MatchTypeSha1Hash.SameFileNames).ToList();
+
+            Assert.Equal(new[] { "a.bin b/a.bin", "d.bin e/d.bin" }, Groups(rows));
         }
 
         [Fact]
@@ -85,7 +92,8 @@ namespace DuplicateFileFinderLib.Tests
             WriteMp3("yesterdaz.mp3", "Yesterdaz", 2);
             WriteMp3("tomorrow.mp3", "Tomorrow!", 3);
             WriteMp3("something.mp3", "Something", 4);
-            File.Copy(yesterday, Path.Combine(Root, "copy.mp3"));
+            // An upper-case extension is still a music file.
+            File.Copy(yesterday, Path.Combine(Root, "copy.MP3"));
             var finder = Finder("");
 
             var rows = finder.MatchMusicFiles(new MusicFilesModel()
@@ -95,12 +103,12 @@ namespace DuplicateFileFinderLib.Tests
                 AlbumRate = new AlbumRate() { Enabled = false, Rate = 100 }
             }).ToList();
 
-            Assert.Equal(new[] { "copy.mp3 yesterday.mp3 yesterdaz.mp3" }, Groups(rows));
+            Assert.Equal(new[] { "copy.MP3 yesterday.mp3 yesterdaz.mp3" }, Groups(rows));
             Assert.Equal(2, finder.DuplicatefileCount);
 
             rows = finder.MatchMusicFiles(new MusicFilesModel() { UseId3TagsandContentMatch = true }).ToList();
 
-            Assert.Equal(new[] { "copy.mp3 yesterday.mp3" }, Groups(rows));
+            Assert.Equal(new[] { "copy.MP3 yesterday.mp3" }, Groups(rows));
         }
 
         /// <summary>
@@ -135,6 +143,9 @@ namespace DuplicateFileFinderLib.Tests
                 Write(folder + "/1.jpg", "first picture");
                 Write(folder + "/2.jpg", "second picture");
             }
+            // Folders without files of their own hold nothing to compare.
+            Directory.CreateDirectory(Path.Combine(Root, "a/Photos/Empty"));
+            Directory.CreateDirectory(Path.Combine(Root, "b/Photos/Nothing"));
             var finder = Finder("a/Photos", "b/Photos", "c/Other");
 
             var rows = finder.MatchFolders(FolderMatchType.None).ToList();

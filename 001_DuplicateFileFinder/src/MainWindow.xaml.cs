@@ -182,8 +182,9 @@ namespace DuplicateFileFinder
         private void listBox1_Drop(object sender, DragEventArgs e)
         {
             // FileDrop data is an array of the dropped paths. Each one is checked on its own, so
-            // valid entries are added even when others in the same drop are rejected.
-            var veriler = (string[]) e.Data.GetData(DataFormats.FileDrop, false);
+            // valid entries are added even when others in the same drop are rejected. A drop of
+            // text or other data that holds no paths adds nothing.
+            var veriler = (string[]) e.Data.GetData(DataFormats.FileDrop, false) ?? new string[0];
             foreach (var veri in veriler)
             {
                 if (IsValidPath(veri))
@@ -202,7 +203,7 @@ namespace DuplicateFileFinder
 
         private void image1_Drop(object sender, DragEventArgs e)
         {
-            var veriler = (string[]) e.Data.GetData(DataFormats.FileDrop, false);
+            var veriler = (string[]) e.Data.GetData(DataFormats.FileDrop, false) ?? new string[0];
             foreach (var veri in veriler)
             {
                 if (IsValidPath(veri))
@@ -914,6 +915,7 @@ namespace DuplicateFileFinder
                         duplicatesselected.Count(), sizeselected);
                     txtfilesscan.Text = string.Format("{0} | Time Taken: 00:00:00", res.Count);
                     filescanlbl.Text = "Files Scan";
+                    m_markinextension.IsEnabled = true;
                     dataGrid1.IsEnabled = true;
                     dataGrid1.Visibility = Visibility.Visible;
                     dataGrid2.IsEnabled = false;
@@ -940,6 +942,7 @@ namespace DuplicateFileFinder
                         selected.Count(), sizeselected);
                     txtfilesscan.Text = string.Format("{0} | Time Taken: 00:00:00", res2.Count);
                     filescanlbl.Text = "Folders Scan";
+                    m_markinextension.IsEnabled = false;
                     dataGrid1.IsEnabled = false;
                     dataGrid1.Visibility = Visibility.Hidden;
                     dataGrid2.IsEnabled = true;
@@ -1262,7 +1265,7 @@ namespace DuplicateFileFinder
             int count = 0;
 
             // The loop casts every row to ResultFileModel. This menu item is disabled for folder
-            // results when a scan finishes.
+            // results when a scan finishes or a session opens.
             foreach (ResultFileModel item in selectedgrid.Items)
             {
                 if (item.Ext == tag)
@@ -1376,13 +1379,14 @@ namespace DuplicateFileFinder
         }
 
         /// <summary>
-        /// Each marked entry is deleted on its own, and a failure is skipped silently. Only
-        /// successful deletions are counted and removed from the grid. Folders are deleted
-        /// recursively with all their contents.
+        /// Each marked entry is deleted on its own, and a failure is skipped; the last failure is
+        /// shown with the result. Only successful deletions are counted and removed from the grid.
+        /// Folders are deleted recursively with all their contents.
         /// </summary>
         private void btnprocess_Click(object sender, RoutedEventArgs e)
         {
             int deletedcount = 0;
+            string error = null;
             string msg = restype == fileType ? "files" : "folders";
             var list = new List<object>();
             foreach (var it in selectedgrid.Items)
@@ -1398,8 +1402,9 @@ namespace DuplicateFileFinder
                             deletedcount++;
                             list.Add(it);
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            error = ex.Message;
                         }
                     }
                 }
@@ -1414,8 +1419,9 @@ namespace DuplicateFileFinder
                             deletedcount++;
                             list.Add(it);
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            error = ex.Message;
                         }
                     }
                 }
@@ -1426,12 +1432,12 @@ namespace DuplicateFileFinder
                 // them from the grid.
                 CheckGrid(list);
                 string tmsg = string.Format("{0} marked {1} deleted!", deletedcount, msg);
-                MessageBox.Show(tmsg);
+                MessageBox.Show(error == null ? tmsg : tmsg + Environment.NewLine + error);
                 selectedduplicatefiles.Text = tmsg;
             }
             else
             {
-                string tmsg = string.Format("There is no marked file or folder!");
+                string tmsg = error ?? string.Format("There is no marked file or folder!");
                 MessageBox.Show(tmsg);
                 selectedduplicatefiles.Text = tmsg;
             }

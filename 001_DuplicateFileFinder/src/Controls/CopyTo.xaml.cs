@@ -52,6 +52,8 @@ namespace DuplicateFileFinder.Controls
             // its empty bar before the copying blocks the UI thread.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
+                // The last failure, if any, is shown in place of "Completed.".
+                string error = null;
                 foreach (dynamic row in _grid.Items)
                 {
                     if(row is ResultFileModel){
@@ -65,7 +67,9 @@ namespace DuplicateFileFinder.Controls
                                 var root = Path.GetPathRoot(rec.FileName);
                                 // The drive or share root is removed so the rest of the path can
                                 // nest under the target, e.g. C:\a\b.txt becomes <target>\a\b.txt.
-                                var part = rec.FileName.Substring(root.Length, rec.FileName.Length - root.Length);
+                                // A share root such as \\server\share has no trailing separator, so
+                                // the separator left in front of the rest is trimmed as well.
+                                var part = rec.FileName.Substring(root.Length, rec.FileName.Length - root.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                                 // part has no leading root, so Path.Combine appends it to _dir
                                 // instead of replacing it.
                                 var cpath = Path.Combine(_dir, part);
@@ -77,8 +81,16 @@ namespace DuplicateFileFinder.Controls
                                 }
 
                                 // Overwrite is true, so an earlier copy at the same target path is
-                                // replaced.
-                                File.Copy(rec.FileName, cpath, true);
+                                // replaced. A file that cannot be copied, such as a locked one, is
+                                // reported and the next row goes on.
+                                try
+                                {
+                                    File.Copy(rec.FileName, cpath, true);
+                                }
+                                catch (Exception ex)
+                                {
+                                    error = ex.Message;
+                                }
                             }
                         }
                     }else{
@@ -88,7 +100,7 @@ namespace DuplicateFileFinder.Controls
                             if (Directory.Exists(rec.FolderName))
                             {
                                 var root = Path.GetPathRoot(rec.FolderName);
-                                var part = rec.FolderName.Substring(root.Length, rec.FolderName.Length - root.Length);
+                                var part = rec.FolderName.Substring(root.Length, rec.FolderName.Length - root.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                                 var cpath = Path.Combine(_dir, part);
 
                                 var dir = Path.GetDirectoryName(cpath);
@@ -97,10 +109,17 @@ namespace DuplicateFileFinder.Controls
                                     Directory.CreateDirectory(dir);
                                 }
 
-                                // Folders, unlike single files, do not overwrite: DirectoryCopy
-                                // copies files with overwrite false and throws if a file already
-                                // exists at the target.
-                                DirectoryCopy(rec.FolderName, cpath, true);
+                                // Folders overwrite as single files do, so copying a folder again,
+                                // or a marked folder inside another marked one, replaces the
+                                // earlier copies.
+                                try
+                                {
+                                    DirectoryCopy(rec.FolderName, cpath, true);
+                                }
+                                catch (Exception ex)
+                                {
+                                    error = ex.Message;
+                                }
                             }
                         }
                     }
@@ -114,7 +133,7 @@ namespace DuplicateFileFinder.Controls
                     // whole loop ends, because the loop holds the UI thread.
                     Helper.Refresh(this); // if there are thousangds of files, use this, otherwise dont, it takes time
                 }
-                this.label1.Content = "Completed.";
+                this.label1.Content = error ?? "Completed.";
                 System.Media.SystemSounds.Beep.Play();
             }), DispatcherPriority.Background);
         }
@@ -149,8 +168,8 @@ namespace DuplicateFileFinder.Controls
                 // Create the path to the new copy of the file.
                 string temppath = Path.Combine(destDirName, file.Name);
 
-                // Copy the file.
-                file.CopyTo(temppath, false);
+                // Copy the file, replacing an earlier copy.
+                file.CopyTo(temppath, true);
             }
 
             // If copySubDirs is true, copy the subdirectories.

@@ -59,7 +59,9 @@ namespace DuplicateFileFinder.Controls
             // and label are visible while files move.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                foreach (var el in _grid.Items)
+                // The last failure, if any, is shown in place of "Completed.".
+                string error = null;
+                foreach (dynamic el in _grid.Items)
                 {
                     if (el is DuplicateFileFinderLib.ResultFileModel)
                     {
@@ -67,18 +69,28 @@ namespace DuplicateFileFinder.Controls
                         if (item.Selected && File.Exists(item.FileName))
                         {
                             // Stripping the root keeps the source path below the target, e.g.
-                            // C:\a\b.txt with target D:\dup gives D:\dup\a\b.txt.
+                            // C:\a\b.txt with target D:\dup gives D:\dup\a\b.txt. A share root such
+                            // as \\server\share has no trailing separator, so the separator left in
+                            // front of the rest is trimmed as well.
                             var dirinfo = Path.GetPathRoot(item.FileName);
-                            var fol = item.FileName.Substring(dirinfo.Length, item.FileName.Length - dirinfo.Length);
+                            var fol = item.FileName.Substring(dirinfo.Length, item.FileName.Length - dirinfo.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                             var newdir = Path.Combine(_dir, fol);
                             var dir = Path.GetDirectoryName(newdir);
                             if (!Directory.Exists(dir))
                             {
                                 Directory.CreateDirectory(dir);
                             }
-                            // Runs outside any try, so an exception here, such as the destination
-                            // file already existing, ends the loop early.
-                            File.Move(item.FileName, newdir);
+                            // A file that cannot be moved, such as one whose destination already
+                            // exists or a locked one, stays where it is and is reported; the
+                            // next row goes on.
+                            try
+                            {
+                                File.Move(item.FileName, newdir);
+                            }
+                            catch (Exception ex)
+                            {
+                                error = ex.Message;
+                            }
                         }
                     }
                     else
@@ -87,7 +99,7 @@ namespace DuplicateFileFinder.Controls
                         if (item.Selected && Directory.Exists(item.FolderName))
                         {
                             var dirinfo = Path.GetPathRoot(item.FolderName);
-                            var fol = item.FolderName.Substring(dirinfo.Length, item.FolderName.Length - dirinfo.Length);
+                            var fol = item.FolderName.Substring(dirinfo.Length, item.FolderName.Length - dirinfo.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                             var newdir = Path.Combine(_dir, fol);
                             var dir = Path.GetDirectoryName(newdir);
                             if (!Directory.Exists(dir))
@@ -98,18 +110,24 @@ namespace DuplicateFileFinder.Controls
                             {
                                 // Folders are copied and then deleted instead of moved, so moving
                                 // to another volume works; if the copy fails part way, the source
-                                // stays and partial copies remain at the target.
+                                // stays, partial copies remain at the target, and the failure is
+                                // reported.
                                 DirectoryCopy(item.FolderName, newdir, true);
                                 Directory.Delete(item.FolderName, true);
                             }
-                            catch
-                            { }
+                            catch (Exception ex)
+                            {
+                                error = ex.Message;
+                            }
                         }
                     }
 
-                    // Unselected rows advance the bar as well, so Value can pass the Maximum
-                    // counted in the constructor, where WPF clamps it.
-                    progressBar1.Value += 1;
+                    // Only selected rows advance the bar, so Value reaches the Maximum counted in
+                    // the constructor when the last of them is done.
+                    if (el.Selected)
+                    {
+                        progressBar1.Value += 1;
+                    }
                     // Lets the bar and label repaint between items, because the loop holds the UI
                     // thread.
                     Helper.Refresh(this);
@@ -117,7 +135,7 @@ namespace DuplicateFileFinder.Controls
 
                 }
 
-                label1.Content = "Completed.";
+                label1.Content = error ?? "Completed.";
                 SystemSounds.Beep.Play();
             }), DispatcherPriority.Background);
         }

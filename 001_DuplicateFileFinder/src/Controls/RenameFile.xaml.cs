@@ -63,7 +63,9 @@ namespace DuplicateFileFinder.Controls
             {
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    foreach (var el in _grid.Items)
+                    // The last failure, if any, is shown in place of "Completed.".
+                    string error = null;
+                    foreach (dynamic el in _grid.Items)
                     {
                         if (el is DuplicateFileFinderLib.ResultFileModel)
                         {
@@ -89,8 +91,10 @@ namespace DuplicateFileFinder.Controls
                                     // this delete has nothing to remove.
                                     File.Delete(item.FileName);
                                 }
-                                catch
-                                { }
+                                catch (Exception ex)
+                                {
+                                    error = ex.Message;
+                                }
                             }
                         }
                         else
@@ -116,24 +120,29 @@ namespace DuplicateFileFinder.Controls
                                 }
                                 try
                                 {
-                                    // Rename by copy then delete; a failure is swallowed, which
-                                    // can leave both folders in place.
+                                    // Rename by copy then delete; a failure can leave both folders
+                                    // in place, and it is reported.
                                     DirectoryCopy(item.FolderName, newfilename, true);
                                     Directory.Delete(item.FolderName, true);
                                 }
-                                catch
-                                { }
+                                catch (Exception ex)
+                                {
+                                    error = ex.Message;
+                                }
                             }
                         }
 
-                        // Every row advances the bar, including unselected ones, so Value can
-                        // exceed the selected count.
-                        progressBar1.Value += 1;
+                        // Only selected rows advance the bar, as only they are counted in its
+                        // Maximum.
+                        if (el.Selected)
+                        {
+                            progressBar1.Value += 1;
+                        }
                         Helper.Refresh(this);
 
                     }
 
-                    label1.Content = "Completed.";
+                    label1.Content = error ?? "Completed.";
                     // Disabled after one pass so the same rows cannot be renamed twice.
                     button1.IsEnabled = false;
                     SystemSounds.Beep.Play();

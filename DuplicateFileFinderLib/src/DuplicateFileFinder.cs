@@ -389,55 +389,55 @@ namespace DuplicateFileFinderLib
                     // dropped at each stage.
                     result = files.GroupBy(n => n.Length.ToString())
                         .Where(n => n.Count() > 1)
-                        .Distrub().GroupBy(n => Helpers.ComputeByte(n))
+                        .Flatten().GroupBy(n => Helpers.ComputeByte(n))
                         .Where(n => n.Count() > 1)
                         .Select(n => n);
                     break;
                 case MatchTypeByteByte.SameFileNames:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name))
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name))
+                      .Flatten().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name))
                       .Where(n => n.Count() > 1).Select(n => n);
                     break;
                 case MatchTypeByteByte.SameFileExtensions:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + n.Extension)
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + n.Extension)
+                      .Flatten().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + n.Extension)
                       .Where(n => n.Count() > 1)
                       .Select(n => n);
                     break;
                 case MatchTypeByteByte.SameDateTime:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                      .Where(n => n.Count() > 1)
-                     .Distrub().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
+                     .Flatten().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                      .Where(n => n.Count() > 1)
                      .Select(n => n);
                     break;
                 case MatchTypeByteByte.SameFileNames_SameFileExtensions:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + n.Name)
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + n.Name)
+                      .Flatten().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + n.Name)
                       .Where(n => n.Count() > 1)
                       .Select(n => n);
                     break;
                 case MatchTypeByteByte.SameFileNames_SameDateTime:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name) + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name) + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
+                      .Flatten().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name) + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                       .Where(n => n.Count() > 1)
                       .Select(n => n);
                     break;
                 case MatchTypeByteByte.SameFileExtensions_SameDateTime:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + n.Extension + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + n.Extension + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
+                      .Flatten().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + n.Extension + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                       .Where(n => n.Count() > 1)
                       .Select(n => n);
                     break;
                 case MatchTypeByteByte.SameFileNames_SameFileExtensions_SameDateTime:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + n.Name + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                      .Where(n => n.Count() > 1)
-                     .Distrub().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + n.Name + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
+                     .Flatten().GroupBy(n => Helpers.ComputeByte(n) + GrpSeperator + n.Name + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                      .Where(n => n.Count() > 1)
                      .Select(n => n);
                     break;
@@ -548,55 +548,55 @@ namespace DuplicateFileFinderLib
                 case MatchTypeSha1Hash.None:
                     result = files.GroupBy(n => n.Length.ToString())
                         .Where(n => n.Count() > 1)
-                        .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n))
+                        .Flatten().GroupBy(n => Helpers.ComputeSHA1Hash(n))
                         .Where(n => n.Count() > 1)
                         .Select(n => n);
                     break;
                 case MatchTypeSha1Hash.SameFileNames:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name))
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name))
+                      .Flatten().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name))
                       .Where(n => n.Count() > 1).Select(n => n);
                     break;
                 case MatchTypeSha1Hash.SameFileExtensions:
                     result = files.GroupBy(n => n.Length.ToString() + n.Extension)
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.Extension)
+                      .Flatten().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.Extension)
                       .Where(n => n.Count() > 1)
                       .Select(n => n);
                     break;
                 case MatchTypeSha1Hash.SameDateTime:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                      .Where(n => n.Count() > 1)
-                     .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
+                     .Flatten().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                      .Where(n => n.Count() > 1)
                      .Select(n => n);
                     break;
                 case MatchTypeSha1Hash.SameFileNames_SameFileExtensions:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + n.Name)
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.Name)
+                      .Flatten().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.Name)
                       .Where(n => n.Count() > 1)
                       .Select(n => n);
                     break;
                 case MatchTypeSha1Hash.SameFileNames_SameDateTime:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name) + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name) + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
+                      .Flatten().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + Path.GetFileNameWithoutExtension(n.Name) + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                       .Where(n => n.Count() > 1)
                       .Select(n => n);
                     break;
                 case MatchTypeSha1Hash.SameFileExtensions_SameDateTime:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + n.Extension + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                       .Where(n => n.Count() > 1)
-                      .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.Extension + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
+                      .Flatten().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.Extension + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                       .Where(n => n.Count() > 1)
                       .Select(n => n);
                     break;
                 case MatchTypeSha1Hash.SameFileNames_SameFileExtensions_SameDateTime:
                     result = files.GroupBy(n => n.Length.ToString() + GrpSeperator + n.Name + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                      .Where(n => n.Count() > 1)
-                     .Distrub().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.Name + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
+                     .Flatten().GroupBy(n => Helpers.ComputeSHA1Hash(n) + GrpSeperator + n.Name + GrpSeperator + n.LastWriteTime.ToString(DateFormat, CultureInfo.InvariantCulture))
                      .Where(n => n.Count() > 1)
                      .Select(n => n);
                     break;
@@ -628,7 +628,7 @@ namespace DuplicateFileFinderLib
 
                     result = files.GroupBy(n => n.Length.ToString())
                       .Where(n => n.Count() > 1)
-                    .Distrub().GroupBy(n => Helpers.ComputeByte(n))
+                    .Flatten().GroupBy(n => Helpers.ComputeByte(n))
                     .Where(n => n.Count() > 1)
                     .Select(n => n);
                 }
@@ -650,7 +650,7 @@ namespace DuplicateFileFinderLib
                     result = GetDirectories
                        .GroupBy(n => n.EnumerateFiles().Count().ToString())
                        .Where(n => n.Count() > 1)
-                       .Distrub().GroupBy(n => n.EnumerateFiles().Select(k => Helpers.ComputeByte(k)).SumStr())
+                       .Flatten().GroupBy(n => n.EnumerateFiles().Select(k => Helpers.ComputeByte(k)).SumStr())
                        .Where(n => n.Count() > 1)
                        .Select(n => n);
                     break;
@@ -658,7 +658,7 @@ namespace DuplicateFileFinderLib
                     result = GetDirectories
                        .GroupBy(n => n.Name + GrpSeperator + n.EnumerateFiles().Count().ToString())
                        .Where(n => n.Count() > 1)
-                       .Distrub().GroupBy(n => n.EnumerateFiles().Select(k => Helpers.ComputeByte(k)).SumStr())
+                       .Flatten().GroupBy(n => n.EnumerateFiles().Select(k => Helpers.ComputeByte(k)).SumStr())
                        .Where(n => n.Count() > 1)
                        .Select(n => n);
                     break;
@@ -666,7 +666,7 @@ namespace DuplicateFileFinderLib
                     result = GetDirectories
                        .GroupBy(n => n.EnumerateFiles().Count() + GrpSeperator + n.EnumerateFiles().Select(m => m.Length).Sum())
                        .Where(n => n.Count() > 1)
-                       .Distrub().GroupBy(n => n.EnumerateFiles().Select(k => Helpers.ComputeByte(k)).SumStr())
+                       .Flatten().GroupBy(n => n.EnumerateFiles().Select(k => Helpers.ComputeByte(k)).SumStr())
                        .Where(n => n.Count() > 1)
                        .Select(n => n);
                     break;
@@ -674,7 +674,7 @@ namespace DuplicateFileFinderLib
                     result = GetDirectories
                        .GroupBy(n => n.Name + GrpSeperator + n.EnumerateFiles().Count() + GrpSeperator + n.EnumerateFiles().Select(m => m.Length).Sum())
                        .Where(n => n.Count() > 1)
-                        .Distrub().GroupBy(n => n.EnumerateFiles().Select(k => Helpers.ComputeByte(k)).SumStr())
+                        .Flatten().GroupBy(n => n.EnumerateFiles().Select(k => Helpers.ComputeByte(k)).SumStr())
                        .Where(n => n.Count() > 1)
                        .Select(n => n);
                     break;
@@ -695,7 +695,7 @@ namespace DuplicateFileFinderLib
             IEnumerable<IGrouping<string, FileInfo>> result = files
                                                         .GroupBy(n => n.Length.ToString())
                                                         .Where(n => n.Count() == 1)
-                                                        .Distrub().GroupBy(n => Helpers.ComputeByte(n))
+                                                        .Flatten().GroupBy(n => Helpers.ComputeByte(n))
                                                         .Where(n => n.Count() == 1)
                                                         .Select(n => n);
 

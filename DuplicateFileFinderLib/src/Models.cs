@@ -200,7 +200,7 @@ namespace DuplicateFileFinderLib
             }
         }
 
-        public static IEnumerable<FileInfo> Distrub(this IEnumerable<IGrouping<String, FileInfo>> fi)
+        public static IEnumerable<FileInfo> Flatten(this IEnumerable<IGrouping<String, FileInfo>> fi)
         {
 
             foreach (var item in fi)
@@ -212,7 +212,7 @@ namespace DuplicateFileFinderLib
                 }
             }
         }
-        public static IEnumerable<DirectoryInfo> Distrub(this IEnumerable<IGrouping<String, DirectoryInfo>> fi)
+        public static IEnumerable<DirectoryInfo> Flatten(this IEnumerable<IGrouping<String, DirectoryInfo>> fi)
         {
 
             foreach (var item in fi)

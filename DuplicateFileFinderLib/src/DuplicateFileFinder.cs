@@ -640,14 +640,14 @@ namespace DuplicateFileFinderLib
         public IEnumerable<ResultFolderModel> MatchFolders(FolderMatchType matchtype)
         {
             // Folders without files of their own hold nothing to compare, so they are left out.
-            IList<DirectoryInfo> GetDirectories = GetDirs().Where(n => n.EnumerateFiles().Any()).ToList();
+            IList<DirectoryInfo> directories = GetDirs().Where(n => n.EnumerateFiles().Any()).ToList();
             this.State = "Processing Compare Started Between Files..";
             IEnumerable<IGrouping<string, DirectoryInfo>> result = null;
             switch (matchtype)
             {
                 case FolderMatchType.None:
                     // EnumerateFiles lists only the folder's own files, not those in subfolders.
-                    result = GetDirectories
+                    result = directories
                        .GroupBy(n => n.EnumerateFiles().Count().ToString())
                        .Where(n => n.Count() > 1)
                        .Flatten().GroupBy(n => n.EnumerateFiles().Select(k => Helpers.ComputeByte(k)).SumStr())
@@ -655,7 +655,7 @@ namespace DuplicateFileFinderLib
                        .Select(n => n);
                     break;
                 case FolderMatchType.FolderName:
-                    result = GetDirectories
+                    result = directories
                        .GroupBy(n => n.Name + GrpSeperator + n.EnumerateFiles().Count().ToString())
                        .Where(n => n.Count() > 1)
                        .Flatten().GroupBy(n => n.EnumerateFiles().Select(k => Helpers.ComputeByte(k)).SumStr())
@@ -663,7 +663,7 @@ namespace DuplicateFileFinderLib
                        .Select(n => n);
                     break;
                 case FolderMatchType.FolderSize:
-                    result = GetDirectories
+                    result = directories
                        .GroupBy(n => n.EnumerateFiles().Count() + GrpSeperator + n.EnumerateFiles().Select(m => m.Length).Sum())
                        .Where(n => n.Count() > 1)
                        .Flatten().GroupBy(n => n.EnumerateFiles().Select(k => Helpers.ComputeByte(k)).SumStr())
@@ -671,7 +671,7 @@ namespace DuplicateFileFinderLib
                        .Select(n => n);
                     break;
                 case FolderMatchType.FolderName_FolderSize:
-                    result = GetDirectories
+                    result = directories
                        .GroupBy(n => n.Name + GrpSeperator + n.EnumerateFiles().Count() + GrpSeperator + n.EnumerateFiles().Select(m => m.Length).Sum())
                        .Where(n => n.Count() > 1)
                         .Flatten().GroupBy(n => n.EnumerateFiles().Select(k => Helpers.ComputeByte(k)).SumStr())

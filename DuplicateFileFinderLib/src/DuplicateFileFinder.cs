@@ -137,7 +137,7 @@ namespace DuplicateFileFinderLib
                     // A group of n files adds n - 1: three identical files count as two
                     // duplicates. The counter is only reset in GetFiles, so enumerating the
                     // returned sequence a second time adds every group again.
-                    DuplicatefileCount = DuplicatefileCount + Convert.ToInt64(item.Count() - 1);
+                    DuplicatefileCount = DuplicatefileCount + item.Count() - 1;
                     // Members are ordered oldest CreationTime first, and only that first one gets
                     // Selected = false. The rest start selected, so the oldest copy of each group
                     // is the one left unmarked.
@@ -606,7 +606,6 @@ namespace DuplicateFileFinderLib
         }
         public IEnumerable<ResultFileModel> MatchMusicFiles(MusicFilesModel mmmodel)
         {
-            bool val = true;
             this.State = "Processing Compare Started Between Files..";
             IEnumerable<IGrouping<string, FileInfo>> result = null;
             string[] musicextensions = { ".mp3", ".aif", ".wav", ".ogg", ".mp4", ".aac", ".wmv" };
@@ -623,7 +622,7 @@ namespace DuplicateFileFinderLib
             }
             else
             {
-                if (mmmodel.UseId3TagsandContentMatch == val)
+                if (mmmodel.UseId3TagsandContentMatch)
                 {
 
                     result = files.GroupBy(n => n.Length.ToString())

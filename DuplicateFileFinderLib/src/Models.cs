@@ -154,11 +154,10 @@ namespace DuplicateFileFinderLib
                     // BitConverter.ToString(array, start) formats from start to the array end, so
                     // each pass appends overlapping text; with 16 bytes read, k is 2 and bytes
                     // 8-15 appear twice. Equal files still give equal strings.
-                    int k = (int)Math.Ceiling((double)readCount / 8d);
+                    int k = (int)Math.Ceiling(readCount / 8d);
                     for (int i = 0; i < k; i++)
                     {
-                        string str = BitConverter.ToString(head, i * 8);
-                        sb.Append(str);
+                        sb.Append(BitConverter.ToString(head, i * 8));
                     }
 
                     // The tail is sampled only when it can differ from the head.
@@ -168,11 +167,10 @@ namespace DuplicateFileFinderLib
                         bs.BaseStream.Seek(offbottom, SeekOrigin.Begin);
 
                         readCount = bs.Read(bottom, 0, 16);
-                        k = (int)Math.Ceiling((double)readCount / 8d);
+                        k = (int)Math.Ceiling(readCount / 8d);
                         for (int i = 0; i < k; i++)
                         {
-                            string str = BitConverter.ToString(bottom, i * 8);
-                            sb.Append(str);
+                            sb.Append(BitConverter.ToString(bottom, i * 8));
                         }
                     }
 
@@ -184,11 +182,10 @@ namespace DuplicateFileFinderLib
                         bs.BaseStream.Seek(offend, SeekOrigin.Begin);
 
                         readCount = bs.Read(end, 0, 16);
-                        k = (int)Math.Ceiling((double)readCount / 8d);
+                        k = (int)Math.Ceiling(readCount / 8d);
                         for (int i = 0; i < k; i++)
                         {
-                            string str = BitConverter.ToString(end, i * 8);
-                            sb.Append(str);
+                            sb.Append(BitConverter.ToString(end, i * 8));
                         }
                     }
 

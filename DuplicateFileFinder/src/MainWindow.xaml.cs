@@ -473,8 +473,8 @@ namespace DuplicateFileFinder
                 finder.Filter.DateRange.Enabled = option.IsEnabledDateRange;
                 if (finder.Filter.DateRange.Enabled)
                 {
-                    finder.Filter.DateRange.StartDate = option.StartDateTimeRange ?? null;
-                    finder.Filter.DateRange.EndDate = option.EndDateTimeRange ?? null;
+                    finder.Filter.DateRange.StartDate = option.StartDateTimeRange;
+                    finder.Filter.DateRange.EndDate = option.EndDateTimeRange;
                 }
                 else
                 {
@@ -999,7 +999,7 @@ namespace DuplicateFileFinder
                 item.Selected = !item.Selected;
                 if (item.Selected)
                 {
-                    tsize += (long) item.Size;
+                    tsize += item.Size;
                     count++;
                 }
             }
@@ -1027,7 +1027,7 @@ namespace DuplicateFileFinder
                 item.Selected = item.OSelected;
                 if (item.Selected)
                 {
-                    tsize += (long) item.Size;
+                    tsize += item.Size;
                     count++;
                 }
             }
@@ -1072,7 +1072,7 @@ namespace DuplicateFileFinder
                         }
                         if (item.Selected)
                         {
-                            tsize += (long) item.Size;
+                            tsize += item.Size;
                             count++;
                         }
                     }
@@ -1117,7 +1117,7 @@ namespace DuplicateFileFinder
                         }
                         if (item.Selected)
                         {
-                            tsize += (long) item.Size;
+                            tsize += item.Size;
                             count++;
                         }
                     }
@@ -1165,7 +1165,7 @@ namespace DuplicateFileFinder
                 }
                 if (item.Selected)
                 {
-                    tsize += (long) item.Size;
+                    tsize += item.Size;
                     count++;
                 }
             }
@@ -1249,7 +1249,7 @@ namespace DuplicateFileFinder
                 }
                 if (item.Selected)
                 {
-                    tsize += (long) item.Size;
+                    tsize += item.Size;
                     count++;
                 }
             }
@@ -1307,7 +1307,7 @@ namespace DuplicateFileFinder
                 }
                 if (item.Selected)
                 {
-                    tsize += (long) item.Size;
+                    tsize += item.Size;
                     count++;
                 }
             }
@@ -1437,7 +1437,7 @@ namespace DuplicateFileFinder
             }
             else
             {
-                string tmsg = error ?? string.Format("There is no marked file or folder!");
+                string tmsg = error ?? "There is no marked file or folder!";
                 MessageBox.Show(tmsg);
                 selectedduplicatefiles.Text = tmsg;
             }
@@ -1472,7 +1472,7 @@ namespace DuplicateFileFinder
             }
             catch (Exception d)
             {
-                MessageBox.Show(d.Message.ToString());
+                MessageBox.Show(d.Message);
             }
         }
     }

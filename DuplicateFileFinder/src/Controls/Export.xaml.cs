@@ -14,7 +14,7 @@ using System.Windows.Threading;
 namespace DuplicateFileFinder.Controls
 {
     /// <summary>
-    /// Interaction logic for CtrlExport.xaml
+    /// Interaction logic for Export.xaml
     /// </summary>
     public partial class Export : UserControl
     {
@@ -161,7 +161,7 @@ namespace DuplicateFileFinder.Controls
                     // StreamWriter with no encoding writes UTF-8 and overwrites any existing file.
                     using (TextWriter writer = new StreamWriter(dialog.FileName))
                     {
-                        serializer.Serialize(writer, (List<ResultFileModel>)results);
+                        serializer.Serialize(writer, results);
                     }
                 }
                 else
@@ -172,7 +172,7 @@ namespace DuplicateFileFinder.Controls
                     var serializer = new XmlSerializer(typeof(List<ResultFolderModel>));
                     using (TextWriter writer = new StreamWriter(dialog.FileName))
                     {
-                        serializer.Serialize(writer, (List<ResultFolderModel>)results);
+                        serializer.Serialize(writer, results);
                     }
                 }
             }
